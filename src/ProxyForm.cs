@@ -98,13 +98,13 @@ namespace CardReader
         }
         public bool AutoProxy
         {
-            get { return CardReader.Properties.Settings.Default.ProxyType == 1; }
-            set { if (value) CardReader.Properties.Settings.Default.ProxyType = 1; }
+            get { return CardReader.Properties.Settings.Default.ProxyType == CardReader.Properties.Settings.ProxyTypeEnum.Auto; }
+            set { if (value) CardReader.Properties.Settings.Default.ProxyType = CardReader.Properties.Settings.ProxyTypeEnum.Auto; }
         }
         public bool ManualProxy
         {
-            get { return CardReader.Properties.Settings.Default.ProxyType == 2; }
-            set { if (value) CardReader.Properties.Settings.Default.ProxyType = 2; }
+            get { return CardReader.Properties.Settings.Default.ProxyType == CardReader.Properties.Settings.ProxyTypeEnum.Custom; }
+            set { if (value) CardReader.Properties.Settings.Default.ProxyType = CardReader.Properties.Settings.ProxyTypeEnum.Custom; }
         }
         public bool ProxyAuth
         {
