@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -42,7 +43,7 @@ namespace CardReader.Tests
         /// Runs body in a new AppDomain whose settings live under home (a temporary one when
         /// null); baseDir replaces the folder the program is loaded from.
         /// </summary>
-        public static void Isolated(CrossAppDomainDelegate body, string home = null, string baseDir = null)
+        public static void Isolated(CrossAppDomainDelegate body, string home = null, string baseDir = null, params string[] args)
         {
             var setup = new AppDomainSetup
             {
@@ -51,14 +52,68 @@ namespace CardReader.Tests
             };
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", home ?? TempDir());
             var domain = AppDomain.CreateDomain("session", null, setup);
+            domain.SetData("body", body);
+            domain.SetData("args", args);
             try
             {
-                domain.DoCallBack(body);
+                domain.DoCallBack(RunBody);
             }
             finally
             {
+                domain.DoCallBack(CloseAll);
                 AppDomain.Unload(domain);
             }
+        }
+
+        /// <summary>
+        /// Runs the body inside the domain; a failure comes back as its text, since assertion
+        /// exceptions do not cross domains.
+        /// </summary>
+        static void RunBody()
+        {
+            try
+            {
+                ((CrossAppDomainDelegate)AppDomain.CurrentDomain.GetData("body"))();
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e);
+                throw new Exception(e.ToString());
+            }
+        }
+
+        /// <summary>
+        /// The args given to Isolated.
+        /// </summary>
+        public static string[] Args()
+        {
+            return (string[])AppDomain.CurrentDomain.GetData("args");
+        }
+
+        /// <summary>
+        /// Closes what a failed test left open, message boxes first, so the domain can unload.
+        /// </summary>
+        static void CloseAll()
+        {
+            for (int i = 0; i < 20 && Application.OpenForms.Count > 0; i++)
+            {
+                Form form = Application.OpenForms[Application.OpenForms.Count - 1];
+                try { form.Invoke(new Action(form.Close)); } catch (Exception) { }
+                Thread.Sleep(200);
+            }
+            foreach (Thread thread in uiThreads)
+                thread.Join(10000);
+        }
+
+        static readonly List<Thread> uiThreads = new List<Thread>();
+
+        static Thread StartUi(ThreadStart start)
+        {
+            var thread = new Thread(start);
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            uiThreads.Add(thread);
+            return thread;
         }
 
         /// <summary>
@@ -75,10 +130,7 @@ namespace CardReader.Tests
         public static Thread StartProgram()
         {
             MethodInfo main = typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            var thread = new Thread(() => main.Invoke(null, null));
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            return thread;
+            return StartUi(() => main.Invoke(null, null));
         }
 
         /// <summary>
@@ -87,9 +139,7 @@ namespace CardReader.Tests
         public static mainForm StartMainForm()
         {
             mainForm form = null;
-            var thread = new Thread(() => { form = new mainForm(); Application.Run(form); });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            StartUi(() => { form = new mainForm(); Application.Run(form); });
             return WaitForm<mainForm>();
         }
 
@@ -103,7 +153,7 @@ namespace CardReader.Tests
                 if (value != null) return value;
                 Thread.Sleep(100);
             }
-            throw new TimeoutException("waited in vain");
+            throw new TimeoutException("waited in vain; open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name)));
         }
 
         public static void WaitUntil(Func<bool> condition, int seconds = 30)
@@ -143,9 +193,12 @@ namespace CardReader.Tests
             return (T)parent.Controls.Find(name, true).Single();
         }
 
+        /// <summary>
+        /// Clicks without waiting, as a click may open a modal message box.
+        /// </summary>
         public static void Click(Control parent, string button)
         {
-            OnUi(parent, () => Find<Button>(parent, button).PerformClick());
+            parent.BeginInvoke(new Action(() => Find<Button>(parent, button).PerformClick()));
         }
 
         public static string Text(Control parent, string name)

@@ -12,10 +12,14 @@ namespace CardReader.Tests
     /// </summary>
     public class ProgramTests
     {
+        public ProgramTests()
+        {
+            StartPcscd();
+        }
+
         [Fact]
         public void Job1_StartShowsMainWindowWithCardPanel()
         {
-            StartPcscd();
             using (new TestServer())
                 Isolated(() =>
                 {
@@ -157,7 +161,6 @@ namespace CardReader.Tests
             foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
                 if (Path.GetFileName(file) != "GemCard.dll")
                     File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-            StartPcscd();
             Isolated(() =>
             {
                 UseTestSettings();

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Windows.Forms;
+using Xunit;
+using static CardReader.Tests.Harness;
+using ProxyTypeEnum = CardReader.Properties.Settings.ProxyTypeEnum;
+
+namespace CardReader.Tests
+{
+    /// <summary>
+    /// Jobs 13 and 14: the connection settings dialog and the proxy every server request uses.
+    /// </summary>
+    public class ProxyTests
+    {
+        public ProxyTests()
+        {
+            StartPcscd();
+        }
+
+        static ProxyForm OpenProxyForm(mainForm form)
+        {
+            form.BeginInvoke(new Action(() => Find<ToolStrip>(form, "toolStrip").Items["tsButtonProxy"].PerformClick()));
+            return WaitForm<ProxyForm>();
+        }
+
+        static void Check(ProxyForm dialog, string name)
+        {
+            OnUi(dialog, () =>
+            {
+                var box = Find<Control>(dialog, name);
+                if (box is RadioButton) ((RadioButton)box).PerformClick();
+                else ((CheckBox)box).Checked = !((CheckBox)box).Checked;
+                dialog.ValidateChildren(ValidationConstraints.Enabled);
+            });
+        }
+
+        static void Type(ProxyForm dialog, string name, string text)
+        {
+            OnUi(dialog, () =>
+            {
+                Find<Control>(dialog, name).Text = text;
+                dialog.ValidateChildren(ValidationConstraints.Enabled);
+            });
+        }
+
+        static string Post(string url)
+        {
+            using (var response = FormUpload.MultipartFormDataPost(url, "dumper 1.0", new Dictionary<string, object>()))
+                return new StreamReader(response.GetResponseStream()).ReadToEnd();
+        }
+
+        [Fact]
+        public void Job13_SaveKeepsManualProxyAndCancelRestores()
+        {
+            string home = TempDir();
+            Isolated(() =>
+            {
+                var form = StartMainForm();
+                var dialog = OpenProxyForm(form);
+                Assert.Equal("Параметры соединения", OnUi(dialog, () => dialog.Text));
+                Check(dialog, "radioManualProxy");
+                Type(dialog, "txProxyAddress", "proxy.local");
+                Type(dialog, "numProxyPort", "3128");
+                Check(dialog, "checkProxyAuth");
+                Type(dialog, "txProxyUser", "user");
+                Type(dialog, "txProxyPass", "pass");
+                Click(dialog, "btnSave");
+
+                dialog = OpenProxyForm(form);
+                Check(dialog, "radioSystemProxy");
+                Assert.Equal("", Properties.Settings.Default.ProxyAddress);
+                Assert.Equal("", Properties.Settings.Default.ProxyUser);
+                Click(dialog, "btnCancel");
+                Close(form);
+            }, home);
+            Isolated(() =>
+            {
+                var settings = Properties.Settings.Default;
+                Assert.Equal(ProxyTypeEnum.Custom, settings.ProxyType);
+                Assert.Equal("proxy.local", settings.ProxyAddress);
+                Assert.Equal(3128, settings.ProxyPort);
+                Assert.Equal("user", settings.ProxyUser);
+                Assert.Equal("pass", settings.ProxyPass);
+
+                var form = StartMainForm();
+                var dialog = OpenProxyForm(form);
+                Check(dialog, "checkProxyAuth");
+                Assert.Equal("", settings.ProxyUser);
+                Assert.Equal("", settings.ProxyPass);
+                Check(dialog, "radioNoProxy");
+                Assert.Equal(8080, settings.ProxyPort);
+                Click(dialog, "btnSave");
+                Assert.Equal(ProxyTypeEnum.None, settings.ProxyType);
+                Close(form);
+            }, home);
+        }
+
+        [Fact]
+        public void Job13_EveryModeChoosesItsProxy()
+        {
+            Isolated(() =>
+            {
+                var settings = Properties.Settings.Default;
+                Assert.Null(FormUpload.GetProxy());
+                settings.ProxyType = ProxyTypeEnum.Auto;
+                Assert.NotNull(FormUpload.GetProxy());
+                settings.ProxyType = ProxyTypeEnum.Custom;
+                settings.ProxyAddress = "proxy.local";
+                settings.ProxyPort = 3128;
+                var proxy = (WebProxy)FormUpload.GetProxy();
+                Assert.Equal(new Uri("http://proxy.local:3128/"), proxy.Address);
+                Assert.Null(proxy.Credentials);
+                settings.ProxyUser = "user";
+                settings.ProxyPass = "pass";
+                var credential = ((WebProxy)FormUpload.GetProxy()).Credentials.GetCredential(proxy.Address, "Basic");
+                Assert.Equal("user", credential.UserName);
+                Assert.Equal("pass", credential.Password);
+            });
+        }
+
+        [Fact]
+        public void Job13_RequestsGoThroughManualProxy()
+        {
+            using (new TestServer())
+                Isolated(() =>
+                {
+                    var settings = Properties.Settings.Default;
+                    settings.ProxyType = ProxyTypeEnum.Custom;
+                    settings.ProxyAddress = "localhost";
+                    settings.ProxyPort = ServerPort;
+                    // The stand-in answers as the proxy, so the unknown host is never looked up.
+                    Assert.Equal("True", Post("http://cardservice.example/"));
+                });
+        }
+
+        [Fact]
+        public void Job14_SettingsTestOutcomes()
+        {
+            using (new TestServer())
+                Isolated(() =>
+                {
+                    UseTestSettings();
+                    var form = StartMainForm();
+                    var dialog = OpenProxyForm(form);
+                    Click(dialog, "btnTest");
+                    Assert.Equal("Настройки верны!", CloseMessageBox());
+
+                    string token = Post(Url + "GetToken?username=driver&password=secret");
+                    Properties.Settings.Default["Url"] = Url + "GetCompanyName?token=" + token;
+                    Click(dialog, "btnTest");
+                    Assert.Equal("Настройки не верны! Сервер вернул неверный ответ: ООО Перевозчик", CloseMessageBox());
+
+                    Properties.Settings.Default["Url"] = Url + "GetCompanyName?token=unknown";
+                    Click(dialog, "btnTest");
+                    Assert.Equal("Настройки не верны! Сервер вернул код NoContent (NoContent)", CloseMessageBox());
+
+                    // A name only the proxy would resolve, as loopback addresses bypass a proxy.
+                    Properties.Settings.Default["Url"] = "http://cardservice.example/";
+                    Check(dialog, "radioManualProxy");
+                    Type(dialog, "txProxyAddress", "localhost");
+                    Type(dialog, "numProxyPort", "9");
+                    Click(dialog, "btnTest");
+                    Assert.StartsWith("Настройки не верны! Ошибка соединения с сервером: ", CloseMessageBox());
+                    Click(dialog, "btnCancel");
+                    Close(form);
+                });
+        }
+    }
+}
