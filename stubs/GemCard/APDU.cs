@@ -4,9 +4,9 @@ using System;
 
 namespace GemCard
 {
-    public enum SHARE { Exclusive = 1, Shared = 2, Direct = 3 }
-    public enum PROTOCOL { Undefined = 0, T0 = 1, T1 = 2, T0orT1 = 3 }
-    public enum DISCONNECT { Leave = 0, Reset = 1, Unpower = 2, Eject = 3 }
+    public enum SHARE { Shared = 2 }
+    public enum PROTOCOL { T0orT1 = 3 }
+    public enum DISCONNECT { Leave = 0, Reset = 1, Unpower = 2 }
 
     /// <summary>
     /// A command APDU. With Data the command is sent as header, Lc and data; without it, as header
@@ -38,11 +38,10 @@ namespace GemCard
         {
             if (apduParam.UseData) Data = apduParam.Data;
             if (apduParam.UseP1) P1 = apduParam.P1;
-            if (apduParam.UseP2) P2 = apduParam.P2;
             if (apduParam.UseLe) Le = apduParam.Le;
         }
 
-        public byte[] ToBytes()
+        internal byte[] ToBytes()
         {
             int length = Data != null ? 5 + Data.Length : 5;
             byte[] buffer = new byte[length];
@@ -64,20 +63,19 @@ namespace GemCard
     public class APDUParam
     {
         private byte[] data;
-        private byte p1, p2, le;
+        private byte p1, le;
 
-        internal bool UseData, UseP1, UseP2, UseLe;
+        internal bool UseData, UseP1, UseLe;
 
         public byte[] Data { get { return data; } set { data = value; UseData = true; } }
         public byte P1 { get { return p1; } set { p1 = value; UseP1 = true; } }
-        public byte P2 { get { return p2; } set { p2 = value; UseP2 = true; } }
         public byte Le { get { return le; } set { le = value; UseLe = true; } }
 
         public void Reset()
         {
             data = null;
-            p1 = p2 = le = 0;
-            UseData = UseP1 = UseP2 = UseLe = false;
+            p1 = le = 0;
+            UseData = UseP1 = UseLe = false;
         }
     }
 

@@ -16,12 +16,9 @@ namespace GemCard
     /// </summary>
     public class SmartCardException : Exception
     {
-        public int Code { get; private set; }
-
         public SmartCardException(string function, int code)
             : base(string.Format("{0} error {1}", function, code))
         {
-            Code = code;
         }
     }
 
@@ -119,8 +116,9 @@ namespace GemCard
 
         public void Connect(string reader, SHARE share, PROTOCOL preferredProtocols)
         {
+            // A new connection replaces the last one, whatever became of its card.
             if (card != IntPtr.Zero)
-                Disconnect(DISCONNECT.Leave);
+                SCardDisconnect(card, (IntPtr)(int)DISCONNECT.Leave);
             Check("SCardConnect", SCardConnect(Context(), reader, (IntPtr)(int)share, (IntPtr)(int)preferredProtocols, out card, out protocol));
         }
 

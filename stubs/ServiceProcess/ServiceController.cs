@@ -8,21 +8,13 @@ namespace System.ServiceProcess
     public enum ServiceControllerStatus
     {
         Stopped = 1,
-        StartPending = 2,
-        StopPending = 3,
         Running = 4,
-        ContinuePending = 5,
-        PausePending = 6,
         Paused = 7
     }
 
     public enum ServiceStartMode
     {
-        Boot = 0,
-        System = 1,
-        Automatic = 2,
-        Manual = 3,
-        Disabled = 4
+        Automatic = 2
     }
 
     public class ServiceController
