@@ -46,9 +46,7 @@ namespace CardReader
 
         public void CopyFile(string path)
         {
-            string name = Path.GetFileName(path);
-            File.Copy(path, Path.Combine(WorkDir(), name), true);
-            Send(File.ReadAllBytes(path), name);
+            SaveFile(File.ReadAllBytes(path), Path.GetFileName(path));
         }
 
         private void Send(byte[] data, string name)

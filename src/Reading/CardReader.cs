@@ -236,10 +236,7 @@ namespace CardReader.Reading
 
         private void VerifyPin(string pin)
         {
-            var apduParam = new APDUParam();
-            apduParam.Data = FormatPIN(pin);
-            apduVerifyCHV.Update(apduParam);
-            var response = card.Transmit(apduVerifyCHV);
+            var response = TransmitData(apduVerifyCHV, FormatPIN(pin));
             if (response.Status == SC_BLOCKED)
                 throw new PinIncorrectException(0, true);
             if (response.Status != SC_OK)
@@ -275,20 +272,25 @@ namespace CardReader.Reading
             return data;
         }
 
-        private bool InitCard(byte[] aid)
+        /// <summary>
+        /// Sends a shared command template with its data replaced.
+        /// </summary>
+        private APDUResponse TransmitData(APDUCommand command, byte[] data)
         {
             var apduParam = new APDUParam();
-            apduParam.Data = aid;
-            apduInitCard.Update(apduParam);
-            return card.Transmit(apduInitCard).Status == SC_OK;
+            apduParam.Data = data;
+            command.Update(apduParam);
+            return card.Transmit(command);
+        }
+
+        private bool InitCard(byte[] aid)
+        {
+            return TransmitData(apduInitCard, aid).Status == SC_OK;
         }
 
         private bool SelectPath(byte[] path)
         {
-            var apduParam = new APDUParam();
-            apduParam.Data = path;
-            apduSelectPath.Update(apduParam);
-            return card.Transmit(apduSelectPath).Status == SC_OK;
+            return TransmitData(apduSelectPath, path).Status == SC_OK;
         }
 
         /// <summary>
