@@ -165,7 +165,7 @@ def main():
     atr = bytes.fromhex(card.state['atr'])
 
     sock = socket.create_connection((args.host, args.port))
-    print('card inserted', flush=True)
+    seen = False
     while True:
         size, = struct.unpack('>H', recv_exact(sock, 2))
         msg = recv_exact(sock, size)
@@ -174,6 +174,9 @@ def main():
                 card.reset()
             elif msg[0] == 4:           # ATR
                 sock.sendall(struct.pack('>H', len(atr)) + atr)
+                if not seen:            # the reader has found the card
+                    print('card inserted', flush=True)
+                    seen = True
             continue
         reply = card.apdu(msg)
         sock.sendall(struct.pack('>H', len(reply)) + reply)
