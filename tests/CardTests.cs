@@ -130,7 +130,7 @@ namespace CardReader.Tests
                     WaitUntil(() => Text(form, "labelPin") == "Некорректный PIN, число оставшихся попыток: 2");
                     EnterPin(form, "1234");
                     WaitTab(form, "tabSuccess");
-                    Assert.Single(Directory.GetFiles(workDir));
+                    WaitUntil(() => Directory.GetFiles(workDir).Length == 1);
                 }
                 WaitTab(form, "tabMain");
                 using (new VirtualCard("skzi.json", state))

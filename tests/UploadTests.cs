@@ -101,18 +101,17 @@ namespace CardReader.Tests
             {
                 Isolated(() =>
                 {
-                    var files = Args();
+                    string sentDir = Path.Combine(Args()[0], "ООО Перевозчик");
                     string workDir = UseTestSettings();
                     var thread = StartProgram();
                     SignIn("driver", "secret");
                     var form = WaitForm<mainForm>();
                     using (new VirtualCard("ectr.json"))
-                        WaitUntil(() => OnUi(form, () => Find<TabControl>(form, "tabsControl").SelectedTab.Name) == "tabSuccess");
-                    Assert.Single(Directory.GetFiles(workDir));
+                        WaitUntil(() => Directory.Exists(sentDir) && Directory.GetFiles(sentDir).Length == 1);
+                    Assert.Equal(Path.GetFileName(Directory.GetFiles(workDir).Single()), Path.GetFileName(Directory.GetFiles(sentDir).Single()));
+                    Assert.StartsWith("RUD0000012345678_", Path.GetFileName(Directory.GetFiles(sentDir).Single()));
                     Close(form, thread);
-                });
-                string sent = Directory.GetFiles(Path.Combine(server.Store, "ООО Перевозчик")).Single();
-                Assert.StartsWith("RUD0000012345678_", Path.GetFileName(sent));
+                }, null, null, new[] { server.Store });
             }
         }
     }
