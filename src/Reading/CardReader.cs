@@ -27,6 +27,7 @@ namespace CardReader.Reading
         static APDUCommand apduSelectPath = new APDUCommand(0x00, 0xA4, 0x02, 0x0C, null, 0x02);
         static APDUCommand apduMagic1 = new APDUCommand(0x80, 0x2A, 0x90, 0x00, null, 0x00);
         static APDUCommand apduVerifyCHV = new APDUCommand(0x00, 0x20, 0x00, 0x00, null, 0x08);
+        static APDUCommand apduSignature = new APDUCommand(0x00, 0x2A, 0x9E, 0x9A, null, 0x80);
 
         static byte[] driverFile = { 0x05, 0x20 };
 
@@ -94,7 +95,7 @@ namespace CardReader.Reading
                     return CardTypes.Unknown;
                 SelectPath(driverFile);
                 card.Transmit(apduMagic1);
-                var response = card.Transmit(new APDUCommand(0x00, 0x2A, 0x9E, 0x9A, null, 0x80));
+                var response = card.Transmit(apduSignature);
                 return response.Status == SC_OK ? CardTypes.ECTR : CardTypes.SKZI;
             }
             finally
@@ -107,7 +108,7 @@ namespace CardReader.Reading
         {
             try
             {
-                card.Connect(reader, SHARE.Shared, PROTOCOL.T0orT1);
+                Connect(reader);
                 card.Disconnect(DISCONNECT.Leave);
                 return true;
             }
@@ -123,12 +124,12 @@ namespace CardReader.Reading
         /// </summary>
         public CardDump ReadCard(string reader, string pin)
         {
-            APDUCommand apduSignature = new APDUCommand(0x00, 0x2A, 0x9E, 0x9A, null, 0x80);
+            APDUCommand signature = apduSignature;
             var dump = new List<byte>();
             var result = new CardDump();
             int sections = 0;
 
-            card.Connect(reader, SHARE.Shared, PROTOCOL.T0orT1);
+            Connect(reader);
             card.BeginTransaction();
             foreach (var p in pathList)
             {
@@ -157,18 +158,18 @@ namespace CardReader.Reading
                 if (p[0] == 0x05)
                 {
                     card.Transmit(apduMagic1);
-                    var response = card.Transmit(apduSignature);
+                    var response = card.Transmit(signature);
                     if (response.Status != SC_OK)
                     {
                         if (string.IsNullOrEmpty(pin))
                             throw new Exception("Для считывания карты нужен PIN-код");
                         VerifyPin(pin);
                         card.Transmit(apduMagic1);
-                        apduSignature = new APDUCommand(0x00, 0x2A, 0x9E, 0x9A, null, 0x40);
-                        response = card.Transmit(apduSignature);
+                        signature = new APDUCommand(0x00, 0x2A, 0x9E, 0x9A, null, 0x40);
+                        response = card.Transmit(signature);
                     }
                     dump.AddRange(p);
-                    dump.AddRange(new byte[] { 0x01, 0x00, apduSignature.Le });
+                    dump.AddRange(new byte[] { 0x01, 0x00, signature.Le });
                     dump.AddRange(response.Data);
                 }
             }
@@ -250,7 +251,7 @@ namespace CardReader.Reading
         {
             var data = new List<byte>(FormatPIN(puk));
             data.AddRange(FormatPIN(newPin));
-            card.Connect(reader, SHARE.Shared, PROTOCOL.T0orT1);
+            Connect(reader);
             var response = card.Transmit(new APDUCommand(0x00, 0x2C, 0x00, 0x00, data.ToArray(), 0x10));
             card.Disconnect(DISCONNECT.Reset);
             return new PinResult
