@@ -127,14 +127,14 @@ namespace CardReader
                     pi.SetValue(CardReader.Properties.Settings.Default, val, null);
                 }
 
+            // Setting DialogResult ends the modal dialog. Close is not called here or in Save: it
+            // validates the controls, which push the values they still show back over the settings.
             this.DialogResult = DialogResult.Cancel;
-            this.Close();
         }
 
         private void btnSave_Click(object sender, EventArgs e)
         {
             this.DialogResult = DialogResult.OK;
-            this.Close();
         }
 
         private void btnTest_Click(object sender, EventArgs e)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Windows.Forms;
 using Xunit;
@@ -51,6 +52,38 @@ namespace CardReader.Tests
                 return new StreamReader(response.GetResponseStream()).ReadToEnd();
         }
 
+        /// <summary>
+        /// Clicks Save or Cancel and waits until the dialog has closed.
+        /// </summary>
+        static void CloseWith(ProxyForm dialog, string button)
+        {
+            Click(dialog, button);
+            WaitUntil(() => !Application.OpenForms.Cast<Form>().OfType<ProxyForm>().Any());
+        }
+
+        /// <summary>
+        /// Chooses the manual proxy proxy.local:3128 with login and password through the controls.
+        /// </summary>
+        static void EnterManualProxy(ProxyForm dialog)
+        {
+            Check(dialog, "radioManualProxy");
+            Type(dialog, "txProxyAddress", "proxy.local");
+            Type(dialog, "numProxyPort", "3128");
+            Check(dialog, "checkProxyAuth");
+            Type(dialog, "txProxyUser", "user");
+            Type(dialog, "txProxyPass", "pass");
+        }
+
+        static void AssertProxy(ProxyTypeEnum type, string address, int port, string user, string password)
+        {
+            var settings = Properties.Settings.Default;
+            Assert.Equal(type, settings.ProxyType);
+            Assert.Equal(address, settings.ProxyAddress);
+            Assert.Equal(port, settings.ProxyPort);
+            Assert.Equal(user, settings.ProxyUser);
+            Assert.Equal(password, settings.ProxyPass);
+        }
+
         [Fact]
         public void Job13_SaveKeepsManualProxyAndCancelRestores()
         {
@@ -60,39 +93,33 @@ namespace CardReader.Tests
                 var form = StartMainForm();
                 var dialog = OpenProxyForm(form);
                 Assert.Equal("Параметры соединения", OnUi(dialog, () => dialog.Text));
-                Check(dialog, "radioManualProxy");
-                Type(dialog, "txProxyAddress", "proxy.local");
-                Type(dialog, "numProxyPort", "3128");
-                Check(dialog, "checkProxyAuth");
-                Type(dialog, "txProxyUser", "user");
-                Type(dialog, "txProxyPass", "pass");
-                Click(dialog, "btnSave");
-
-                dialog = OpenProxyForm(form);
-                Check(dialog, "radioSystemProxy");
-                Assert.Equal("", Properties.Settings.Default.ProxyAddress);
-                Assert.Equal("", Properties.Settings.Default.ProxyUser);
-                Click(dialog, "btnCancel");
+                EnterManualProxy(dialog);
+                CloseWith(dialog, "btnCancel");
+                AssertProxy(ProxyTypeEnum.None, "", 8080, "", "");
                 Close(form);
             }, home);
             Isolated(() =>
             {
-                var settings = Properties.Settings.Default;
-                Assert.Equal(ProxyTypeEnum.Custom, settings.ProxyType);
-                Assert.Equal("proxy.local", settings.ProxyAddress);
-                Assert.Equal(3128, settings.ProxyPort);
-                Assert.Equal("user", settings.ProxyUser);
-                Assert.Equal("pass", settings.ProxyPass);
-
+                AssertProxy(ProxyTypeEnum.None, "", 8080, "", "");
+                var form = StartMainForm();
+                var dialog = OpenProxyForm(form);
+                Assert.True(OnUi(dialog, () => Find<RadioButton>(dialog, "radioNoProxy").Checked));
+                Assert.Equal("", Text(dialog, "txProxyAddress"));
+                EnterManualProxy(dialog);
+                CloseWith(dialog, "btnSave");
+                Close(form);
+            }, home);
+            Isolated(() =>
+            {
+                AssertProxy(ProxyTypeEnum.Custom, "proxy.local", 3128, "user", "pass");
                 var form = StartMainForm();
                 var dialog = OpenProxyForm(form);
                 Check(dialog, "checkProxyAuth");
-                Assert.Equal("", settings.ProxyUser);
-                Assert.Equal("", settings.ProxyPass);
+                Assert.Equal("", Properties.Settings.Default.ProxyUser);
+                Assert.Equal("", Properties.Settings.Default.ProxyPass);
                 Check(dialog, "radioNoProxy");
-                Assert.Equal(8080, settings.ProxyPort);
-                Click(dialog, "btnSave");
-                Assert.Equal(ProxyTypeEnum.None, settings.ProxyType);
+                CloseWith(dialog, "btnSave");
+                AssertProxy(ProxyTypeEnum.None, "", 8080, "", "");
                 Close(form);
             }, home);
         }
