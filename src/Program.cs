@@ -70,8 +70,9 @@ namespace CardReader
         }
 
         /// <summary>
-        /// Any successful response counts as online; the body is read and discarded. Only
-        /// WebException marks offline; other exceptions reach Main's handler.
+        /// Any successful response counts as online; the body is read and discarded. Any failure of
+        /// the request, a malformed proxy address too, marks offline, so the settings can still be
+        /// mended in the main window.
         /// </summary>
         static bool CheckOnline(mainForm form)
         {
@@ -87,7 +88,7 @@ namespace CardReader
                 string output = sr.ReadToEnd();
                 test.Close();
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
                 form.Text = string.Format("Считывание карты ({0})", "Offline");
                 form.tsLabelCompany.Text += " (" + ex.Message + ")";
@@ -112,11 +113,12 @@ namespace CardReader
                 string output = sr.ReadToEnd();
                 test.Close();
                 // An empty reply is treated as an invalid token. After a successful re-login the
-                // title still shows the empty reply, since the request is not repeated.
+                // title still shows the empty reply, since the request is not repeated; a demo
+                // sign-in keeps the session offline.
                 if (string.IsNullOrEmpty(output))
                 {
                     // Неправильный токен!
-                    if (!Login())
+                    if (!Login() || !IsOnline)
                         return false;
                 }
                 form.Text = string.Format("Считывание карты ({0})", output); // название компании
@@ -164,7 +166,11 @@ namespace CardReader
                 Properties.Settings.Default.Token = output;
                 Properties.Settings.Default.Save();
             }
-            catch (WebException ex) { ex.ToString(); return false; }
+            catch (WebException ex)
+            {
+                MessageBox.Show("Ошибка соединения с сервером: " + ex.Message, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
             return true;
         }
 

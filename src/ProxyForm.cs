@@ -32,12 +32,18 @@ namespace CardReader
                 }
             //привязка данных к элементам управления
 
-            CardReader.Properties.Settings.Default.PropertyChanged += (e, i) =>
+            PropertyChangedEventHandler saveSettings = (e, i) =>
                 {
                     // Each setting change is saved at once, so edits persist before Save is
                     // pressed. Cancel's rollback is saved the same way.
                     CardReader.Properties.Settings.Default.Save();
                 };
+            CardReader.Properties.Settings.Default.PropertyChanged += saveSettings;
+            // Closing the window any other way than Save rolls back as Cancel does (after Cancel
+            // itself the same values are written again); then the saver above is removed, so a
+            // dialog opened later does not add a second one.
+            this.FormClosing += (e, i) => { if (this.DialogResult != DialogResult.OK) btnCancel_Click(this, i); };
+            this.FormClosed += (e, i) => CardReader.Properties.Settings.Default.PropertyChanged -= saveSettings;
 
             // The radio buttons bind to the bool properties below. Their setters ignore false, so
             // the button being unchecked cannot overwrite the type chosen by the button being
@@ -152,10 +158,13 @@ namespace CardReader
                 Dictionary<string, object> nvc = new Dictionary<string, object>();
                 string ver = "dumper 2.1";
                 HttpWebResponse wr = FormUpload.MultipartFormDataPost(URL, ver, nvc);
-                System.IO.StreamReader sr = new System.IO.StreamReader(wr.GetResponseStream());
-                string s = sr.ReadToEnd();
-                wr.Close();
+                // The status is read before the response is closed; the reader closes the response
+                // stream even when reading the body fails.
                 HttpStatusCode code = wr.StatusCode;
+                string s;
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(wr.GetResponseStream()))
+                    s = sr.ReadToEnd();
+                wr.Close();
    
                 // Success needs both status 200 and a body of exactly "True".
                 if(code == HttpStatusCode.OK && s == "True")
@@ -170,10 +179,12 @@ namespace CardReader
 
 
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
-                // The inner exception message is appended when present; otherwise the parentheses
-                // are empty.
+                // Any failure, a malformed address too, ends here. The inner exception message is
+                // appended when present; otherwise the parentheses are empty. An error response
+                // is closed.
+                (ex as WebException)?.Response?.Close();
                 MessageBox.Show(String.Format("Настройки не верны! Ошибка соединения с сервером: {0} ({1})", ex.Message, ex.InnerException != null ? ex.InnerException.Message : ""),
                         "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }

@@ -235,7 +235,13 @@ namespace CardReader
                                         //Card locked
                                         var answer = MessageBox.Show("Карта заблокирована, разблокировать её при помощи PUK-кода?\nВнимание! В случае ввода неверного PUK-кода карта будет заблокирована окончательно!", 
                                             "Разблокировка карты", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-                                        if (answer != DialogResult.Yes) return;
+                                        if (answer != DialogResult.Yes)
+                                        {
+                                            iCard.EndTransaction(DISCONNECT.Unpower);
+                                            iCard.Disconnect(DISCONNECT.Unpower);
+                                            form.labelStatus.Invoke((Action)(() => { form.labelStatus.Text = "Карта заблокирована"; form.readProgress.Visible = false; }));
+                                            return;
+                                        }
                                         // Each code is padded to 8 bytes, giving the 16 bytes that
                                         // Le 0x10 states.
                                         byte[] PUKData = FormatPIN( pinForm.GetPIN("Введите PUK"));
@@ -276,6 +282,8 @@ namespace CardReader
                                             msg_text += ". Карта заблокирована.";
                                         System.Windows.Forms.MessageBox.Show(msg_text);
                                         form.labelStatus.Invoke((Action)(() => { form.labelStatus.Text = "Неверный PIN-код"; form.readProgress.Visible = false; }));
+                                        iCard.EndTransaction(DISCONNECT.Unpower);
+                                        iCard.Disconnect(DISCONNECT.Unpower);
                                         return;  //device blocked
                                     }
                                     //Verify OK, compute signature again
@@ -335,6 +343,9 @@ namespace CardReader
             }
             catch (Exception e)
             {
+                // The card is let go, which also ends the transaction; a card that was never
+                // connected cannot be let go, and that failure is dropped.
+                try { iCard.Disconnect(DISCONNECT.Unpower); } catch { }
                 form.labelStatus.Invoke((Action)(() => { form.labelStatus.Text = "Ошибка считывателя"; form.readProgress.Visible = false; }));
                 // Matched against the message text, so it depends on that number appearing in
                 // e.Message.

@@ -61,9 +61,11 @@ namespace CardReader
                 HttpWebResponse response = FormUpload.MultipartFormDataPost(Properties.Settings.Default.Url + "Upload", "dumper 1.0", postParameters);
                 response.Close();
             }
-            catch (WebException)
+            catch (Exception ex)
             {
-                // Not sent: the file stays in the work folder.
+                // Not sent, a malformed proxy address too: the file stays in the work folder. An
+                // error response is closed.
+                (ex as WebException)?.Response?.Close();
             }
         }
     }

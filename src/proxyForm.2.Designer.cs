@@ -102,7 +102,7 @@ namespace CardReader
             // 
             this.numProxyPort.Location = new System.Drawing.Point(341, 88);
             this.numProxyPort.Maximum = new decimal(new int[] {
-            65536,
+            65535,
             0,
             0,
             0});

@@ -174,10 +174,13 @@ namespace CardReader
                 System.Collections.Generic.Dictionary<string, object> Values = new System.Collections.Generic.Dictionary<string, object>();
                 string userAgent = "dumper 1.0";
                 var response = FormUpload.MultipartFormDataPost(url, userAgent, Values);
-                var reader = new System.IO.StreamReader(response.GetResponseStream());
-                var res = reader.ReadToEnd();
-                response.Close();
+                // The status is read before the response is closed; the reader closes the response
+                // stream even when reading the body fails.
                 var statusCode = response.StatusCode;
+                string res;
+                using (var reader = new System.IO.StreamReader(response.GetResponseStream()))
+                    res = reader.ReadToEnd();
+                response.Close();
                 if (statusCode == HttpStatusCode.OK && res == "True")
                     MessageBox.Show("Настройки верны!");
                 else if (statusCode != HttpStatusCode.OK)
@@ -187,10 +190,12 @@ namespace CardReader
                     MessageBox.Show(string.Format("Настройки не верны! Сервер вернул неверный ответ: {0}", res),
                                 "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            catch (WebException we)
+            catch (Exception we)
             {
-                // The inner exception message is added when there is one; otherwise the brackets
-                // stay empty.
+                // Any failure, a malformed address too, ends here. The inner exception message is
+                // added when there is one; otherwise the brackets stay empty. An error response is
+                // closed.
+                (we as WebException)?.Response?.Close();
                 MessageBox.Show(string.Format("Настройки не верны! Ошибка соединения с сервером: {0} ({1})", we.Message, we.InnerException != null ? we.InnerException.Message : ""), 
                     "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }

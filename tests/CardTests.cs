@@ -55,6 +55,8 @@ namespace CardReader.Tests
                 {
                     var form = StartMainForm();
                     Assert.Equal("Считыватель карт не подключен", Text(form, "labelStatus"));
+                    OnUi(form, () => form.readingControl.UnlockCard());
+                    Assert.Equal("Вставьте заблокированную карту", Text(form, "labelUnlock"));
                     StartPcscd();
                     WaitUntil(() => Text(form, "labelStatus") == "Вставьте карту в считыватель карт");
                     Close(form);
@@ -262,6 +264,8 @@ namespace CardReader.Tests
         {
             Isolated(() =>
             {
+                // A main window closed earlier in the same session no longer hears the card.
+                Close(StartMainForm());
                 var form = StartMainForm();
                 using (new VirtualCard("skzi.json"))
                     WaitTab(form, "tabPin");

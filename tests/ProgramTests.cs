@@ -57,16 +57,20 @@ namespace CardReader.Tests
         [Fact]
         public void Job2_ServerDownGivesOfflineTitleAndLabels()
         {
-            Isolated(() =>
-            {
-                UseTestSettings();
-                var thread = StartProgram();
-                var form = WaitForm<mainForm>();
-                Assert.Equal("Считывание карты (Offline)", OnUi(form, () => form.Text));
-                Assert.StartsWith("cardservice.example (", OnUi(form, () => form.tsLabelCompany.Text));
-                Assert.Equal("Нет доступа к cardservice.example", OnUi(form, () => form.labelCardNumber.Text));
-                Close(form, thread);
-            });
+            // Also with a manual proxy saved without an address, with which no request can be made.
+            foreach (var args in new[] { new string[0], new[] { "no proxy address" } })
+                Isolated(() =>
+                {
+                    UseTestSettings();
+                    if (Args().Length > 0)
+                        Properties.Settings.Default.ProxyType = Properties.Settings.ProxyTypeEnum.Custom;
+                    var thread = StartProgram();
+                    var form = WaitForm<mainForm>();
+                    Assert.Equal("Считывание карты (Offline)", OnUi(form, () => form.Text));
+                    Assert.StartsWith("cardservice.example (", OnUi(form, () => form.tsLabelCompany.Text));
+                    Assert.Equal("Нет доступа к cardservice.example", OnUi(form, () => form.labelCardNumber.Text));
+                    Close(form, thread);
+                }, null, null, args);
         }
 
         [Fact]

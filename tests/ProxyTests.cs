@@ -190,6 +190,12 @@ namespace CardReader.Tests
                     Type(dialog, "numProxyPort", "9");
                     Click(dialog, "btnTest");
                     Assert.StartsWith("Настройки не верны! Ошибка соединения с сервером: ", CloseMessageBox());
+                    // Without an address the proxy cannot even be built: the same message, and the
+                    // button comes back.
+                    Type(dialog, "txProxyAddress", "");
+                    Click(dialog, "btnTest");
+                    Assert.StartsWith("Настройки не верны! Ошибка соединения с сервером: ", CloseMessageBox());
+                    WaitUntil(() => OnUi(dialog, () => Find<Button>(dialog, "btnTest").Enabled));
                     Click(dialog, "btnCancel");
                     Close(form);
                 });

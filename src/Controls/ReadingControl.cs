@@ -86,7 +86,7 @@ namespace CardReader.Controls
             else labelStatus.Text = "Считыватель карт не подключен";
 
             // Считыватель подключен
-            service.OnReaderConnected += delegate
+            EventHandler readerConnected = delegate
             {
                 this.Invoke(new Action(() =>
                 {
@@ -96,7 +96,7 @@ namespace CardReader.Controls
             };
 
             // Определен тип карты
-            service.OnCardTypeDetected += (type, reader) =>
+            CardsService.CardTypeEventHandler cardTypeDetected = (type, reader) =>
             {
                 this.Invoke(new Action(() =>
                 {
@@ -137,7 +137,7 @@ namespace CardReader.Controls
             };
 
             // Карта изъята из считывателя
-            service.OnCardRemoved += (o, i) =>
+            EventHandler cardRemoved = (o, i) =>
             {
                 this.Invoke(new Action(() =>
                 {
@@ -146,7 +146,7 @@ namespace CardReader.Controls
             };
 
             // Неверный PIN
-            service.OnPinIncorrect += (error) =>
+            CardsService.CardsEventHandler<PinIncorrectException> pinIncorrect = (error) =>
             {
                 this.Invoke(new Action(() =>
                 {
@@ -165,7 +165,7 @@ namespace CardReader.Controls
             };
 
             // Ошибка чтения карты
-            service.OnReadError += (error) =>
+            CardsService.CardsEventHandler<string> readError = (error) =>
             {
                 this.Invoke(new Action(() =>
                 {
@@ -179,7 +179,7 @@ namespace CardReader.Controls
             };
 
             // Чтение карты завершено
-            service.OnReadComplete += (dump) =>
+            CardsService.CardsEventHandler<CardDump> readComplete = (dump) =>
             {
                 this.Invoke(new Action(() =>
                 {
@@ -221,7 +221,7 @@ namespace CardReader.Controls
             };
 
             // Идентификация водителя
-            service.OnDriver += (driver) =>
+            CardsService.DriverEventHandler driverRead = (driver) =>
             {
                 this.Invoke(new Action(() =>
                 {
@@ -233,7 +233,7 @@ namespace CardReader.Controls
             };
 
             // Изменение состояния чтения карты
-            service.OnReadingStateChanged += (state) =>
+            CardsService.CardsEventHandler<int> readingStateChanged = (state) =>
             {
                 this.Invoke(new Action(() =>
                 {
@@ -246,6 +246,28 @@ namespace CardReader.Controls
                     // which a ProgressBar rejects with an exception.
                     readProgress.Value = (int)((state/17.0) * 100);
                 }));
+            };
+
+            service.OnReaderConnected += readerConnected;
+            service.OnCardTypeDetected += cardTypeDetected;
+            service.OnCardRemoved += cardRemoved;
+            service.OnPinIncorrect += pinIncorrect;
+            service.OnReadError += readError;
+            service.OnReadComplete += readComplete;
+            service.OnDriver += driverRead;
+            service.OnReadingStateChanged += readingStateChanged;
+            // The service outlives this control, so its handlers are removed when the control is
+            // disposed.
+            this.Disposed += delegate
+            {
+                service.OnReaderConnected -= readerConnected;
+                service.OnCardTypeDetected -= cardTypeDetected;
+                service.OnCardRemoved -= cardRemoved;
+                service.OnPinIncorrect -= pinIncorrect;
+                service.OnReadError -= readError;
+                service.OnReadComplete -= readComplete;
+                service.OnDriver -= driverRead;
+                service.OnReadingStateChanged -= readingStateChanged;
             };
 
             // Чтение карты с введенным PIN

@@ -131,49 +131,58 @@ namespace CardReader.Reading
 
             Connect(reader);
             card.BeginTransaction();
-            foreach (var p in pathList)
+            try
             {
-                if (p[0] == 0xFF)
+                foreach (var p in pathList)
                 {
-                    if (!InitCard(p))
-                        throw new Exception("Card init falied");
-                    continue;
-                }
-                if (!SelectPath(p))
-                    continue;
-
-                var fileData = ReadFile(p, dump);
-                if (fileData != null)
-                {
-                    if (p.SequenceEqual(driverFile))
+                    if (p[0] == 0xFF)
                     {
-                        result.DriverIdentification = ParseDriver(fileData);
-                        if (OnDriver != null)
-                            OnDriver(result.DriverIdentification);
+                        if (!InitCard(p))
+                            throw new Exception("Card init falied");
+                        continue;
                     }
-                    if (++sections <= MaxSections && OnSectionRead != null)
-                        OnSectionRead(this, new EventArgs());
-                }
+                    if (!SelectPath(p))
+                        continue;
 
-                if (p[0] == 0x05)
-                {
-                    card.Transmit(apduMagic1);
-                    var response = card.Transmit(signature);
-                    if (response.Status != SC_OK)
+                    var fileData = ReadFile(p, dump);
+                    if (fileData != null)
                     {
-                        if (string.IsNullOrEmpty(pin))
-                            throw new Exception("Для считывания карты нужен PIN-код");
-                        VerifyPin(pin);
+                        if (p.SequenceEqual(driverFile))
+                        {
+                            result.DriverIdentification = ParseDriver(fileData);
+                            if (OnDriver != null)
+                                OnDriver(result.DriverIdentification);
+                        }
+                        if (++sections <= MaxSections && OnSectionRead != null)
+                            OnSectionRead(this, new EventArgs());
+                    }
+
+                    if (p[0] == 0x05)
+                    {
                         card.Transmit(apduMagic1);
-                        signature = new APDUCommand(0x00, 0x2A, 0x9E, 0x9A, null, 0x40);
-                        response = card.Transmit(signature);
+                        var response = card.Transmit(signature);
+                        if (response.Status != SC_OK)
+                        {
+                            if (string.IsNullOrEmpty(pin))
+                                throw new Exception("Для считывания карты нужен PIN-код");
+                            VerifyPin(pin);
+                            card.Transmit(apduMagic1);
+                            signature = new APDUCommand(0x00, 0x2A, 0x9E, 0x9A, null, 0x40);
+                            response = card.Transmit(signature);
+                        }
+                        dump.AddRange(p);
+                        dump.AddRange(new byte[] { 0x01, 0x00, signature.Le });
+                        dump.AddRange(response.Data);
                     }
-                    dump.AddRange(p);
-                    dump.AddRange(new byte[] { 0x01, 0x00, signature.Le });
-                    dump.AddRange(response.Data);
                 }
+                WriteReadTime();
             }
-            WriteReadTime();
+            catch
+            {
+                // A wrong PIN or a failed read lets the card go too, which ends the transaction.
+                card.Disconnect(DISCONNECT.Unpower);
+                throw;
+            }
             card.EndTransaction(DISCONNECT.Unpower);
             card.Disconnect(DISCONNECT.Unpower);
 

@@ -221,7 +221,7 @@ namespace CardReader.Reading
         /// </summary>
         public String CardInserted()
         {
-            foreach (String s in readers)
+            foreach (String s in readers ?? new String[0])
                 if (cardReader.CardInserted(s))
                     return s;
 
