@@ -221,7 +221,7 @@ namespace CardReader
             this.Name = "proxyForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Параметры соединения";
-            this.Load += new System.EventHandler(this.proxyForm_Load);
+            this.Load += new System.EventHandler(this.ProxyForm_Load);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.numProxyPort)).EndInit();

@@ -99,8 +99,8 @@ namespace CardReader
         }
         public bool NoProxy
         {
-            get { return CardReader.Properties.Settings.Default.ProxyType == 0; }
-            set { if (value) CardReader.Properties.Settings.Default.ProxyType = 0; }
+            get { return CardReader.Properties.Settings.Default.ProxyType == CardReader.Properties.Settings.ProxyTypeEnum.None; }
+            set { if (value) CardReader.Properties.Settings.Default.ProxyType = CardReader.Properties.Settings.ProxyTypeEnum.None; }
         }
         public bool AutoProxy
         {
@@ -118,7 +118,7 @@ namespace CardReader
             get { return !string.IsNullOrEmpty(CardReader.Properties.Settings.Default.ProxyUser); }
         }
 
-        private void proxyForm_Load(object sender, EventArgs e)
+        private void ProxyForm_Load(object sender, EventArgs e)
         {
 
         }
@@ -155,9 +155,9 @@ namespace CardReader
             {
 
                 // Post to a Web page and show return information.
-                Dictionary<string, object> nvc = new Dictionary<string, object>();
-                string ver = "dumper 2.1";
-                HttpWebResponse wr = FormUpload.MultipartFormDataPost(URL, ver, nvc);
+                Dictionary<string, object> postParameters = new Dictionary<string, object>();
+                string userAgent = "dumper 2.1";
+                HttpWebResponse wr = FormUpload.MultipartFormDataPost(URL, userAgent, postParameters);
                 // The status is read before the response is closed; the reader closes the response
                 // stream even when reading the body fails.
                 HttpStatusCode code = wr.StatusCode;
