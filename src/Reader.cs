@@ -20,10 +20,10 @@ namespace CardReader
         /// </summary>
         const ushort SC_OK = 0x9000;
         /// <summary>
-        /// For SC_PENDING and SC_PENDING_2, SW2 holds the byte count to request again.
+        /// For SC_WRONG_LENGTH and SC_BYTES_REMAINING, SW2 holds the byte count to request again.
         /// </summary>
-        const byte SC_PENDING = 0x6C;
-        const byte SC_PENDING_2 = 0x61;
+        const byte SC_WRONG_LENGTH = 0x6C;
+        const byte SC_BYTES_REMAINING = 0x61;
         /// <summary>
         /// SW1 equal to SC_EMPTY ends reading of the current file and is the only status that
         /// stores that file in the dump.
@@ -35,7 +35,7 @@ namespace CardReader
         /// </summary>
         static APDUCommand apduInitCard = new APDUCommand(0x00, 0xA4, 0x04, 0x0C, null, 0x06);
         static APDUCommand apduSelectPath = new APDUCommand(0x00, 0xA4, 0x02, 0x0C, null, 0x02);
-        static APDUCommand apduMagic1 = new APDUCommand(0x80, 0x2A, 0x90, 0x00, null, 0x00);
+        static APDUCommand apduHashFile = new APDUCommand(0x80, 0x2A, 0x90, 0x00, null, 0x00);
         static APDUCommand apduVerifyCHV = new APDUCommand(0x00, 0x20, 0x00, 0x00, null, 0x08);
 
         /// <summary>
@@ -132,11 +132,11 @@ namespace CardReader
                             {
                                 // Created afresh each pass so a Le set for a shortened read does
                                 // not carry into the next block.
-                                APDUCommand apduRead0 = new APDUCommand(0x00, 0xB0, 0x00, 0x00, null, 0x00);
+                                APDUCommand apduRead = new APDUCommand(0x00, 0xB0, 0x00, 0x00, null, 0x00);
                                 apduParam.Reset();
                                 apduParam.P1 = n;
-                                apduRead0.Update(apduParam);
-                                response = iCard.Transmit(apduRead0);
+                                apduRead.Update(apduParam);
+                                response = iCard.Transmit(apduRead);
                                 if (response.Status == SC_OK)
                                 {
                                     fileData.AddRange(response.Data);
@@ -144,15 +144,15 @@ namespace CardReader
                                     recordLength = (byte)response.Data.Length;
                                 }
                                 else
-                                if (response.SW1 == SC_PENDING || response.SW1 == SC_PENDING_2)
+                                if (response.SW1 == SC_WRONG_LENGTH || response.SW1 == SC_BYTES_REMAINING)
                                 {
                                     //Добираем хвост
                                     apduParam.Le = response.SW2;
                                     // The tail length becomes the recorded length of the last
                                     // block.
                                     recordLength = response.SW2;
-                                    apduRead0.Update(apduParam);
-                                    response = iCard.Transmit(apduRead0);
+                                    apduRead.Update(apduParam);
+                                    response = iCard.Transmit(apduRead);
                                     if (response.Status != SC_OK)
                                     {
                                         throw new Exception("Ошибка чтения карты:" + response.ToString());
@@ -165,7 +165,7 @@ namespace CardReader
                                 {
                                     dump.AddRange(p);
                                     // Header after the path: 0x00, index of the last block read,
-                                    // its length. If the read at n = 1 is answered with SC_PENDING
+                                    // its length. If the read at n = 1 is answered with SC_WRONG_LENGTH
                                     // and SW2 0x2C, and n = 2 is empty, the header is 00 01 2C. An
                                     // empty first read gives 00 00 00.
                                     if(n > 0) dump.AddRange(new byte[] { 0x00, (byte)(n - 1), recordLength });
@@ -197,7 +197,7 @@ namespace CardReader
                             // data; a refused signature leads to PIN entry.
                             if (p[0] == 0x05) //pin file - need enter a pin
                             {
-                                iCard.Transmit(apduMagic1);
+                                iCard.Transmit(apduHashFile);
                                 response = iCard.Transmit(apduSignature);
                                 if (response.Status != SC_OK)
                                 {
@@ -245,9 +245,9 @@ namespace CardReader
                                         // Each code is padded to 8 bytes, giving the 16 bytes that
                                         // Le 0x10 states.
                                         byte[] PUKData = FormatPIN( pinForm.GetPIN("Введите PUK"));
-                                        byte[] PIN2Data = FormatPIN(pinForm.GetPIN("Введите новый PIN"));
+                                        byte[] NewPINData = FormatPIN(pinForm.GetPIN("Введите новый PIN"));
                                         var DataToUnblock = new System.Collections.Generic.List<byte>(PUKData);
-                                        DataToUnblock.AddRange(PIN2Data);
+                                        DataToUnblock.AddRange(NewPINData);
 
                                         // The card is reset and reconnected before the unblock
                                         // command is sent.
@@ -287,7 +287,7 @@ namespace CardReader
                                         return;  //device blocked
                                     }
                                     //Verify OK, compute signature again
-                                    iCard.Transmit(apduMagic1);
+                                    iCard.Transmit(apduHashFile);
                                     // The replaced command stays in use for the remaining 0x05
                                     // files of this call.
                                     apduSignature = new APDUCommand(0x00, 0x2A, 0x9E, 0x9A, null, 0x40);
@@ -399,7 +399,7 @@ namespace CardReader
         /// </summary>
         static bool WriteReadTime(CardNative iCard)
         {
-            APDUCommand apduSelectMF = new APDUCommand(0x00, 0xA4, 0x02, 0x0C, new byte[] { 0x05, 0x0E }, 0x02);
+            APDUCommand apduSelectReadTimeFile = new APDUCommand(0x00, 0xA4, 0x02, 0x0C, new byte[] { 0x05, 0x0E }, 0x02);
             // Whole seconds since the Unix epoch, in UTC.
             int date = (int)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
             byte[] date_data = BitConverter.GetBytes(date);
@@ -408,7 +408,7 @@ namespace CardReader
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(date_data);
             APDUCommand apduUpdateBinary = new APDUCommand(0x00, 0xD6, 0x00, 0x00, date_data, 0x00);
-            var response = iCard.Transmit(apduSelectMF);
+            var response = iCard.Transmit(apduSelectReadTimeFile);
             if (response.Status == SC_OK)
             {
                 response = iCard.Transmit(apduUpdateBinary);

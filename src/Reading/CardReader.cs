@@ -15,8 +15,8 @@ namespace CardReader.Reading
     {
         const ushort SC_OK = 0x9000;
         const ushort SC_BLOCKED = 0x6983;
-        const byte SC_PENDING = 0x6C;
-        const byte SC_PENDING_2 = 0x61;
+        const byte SC_WRONG_LENGTH = 0x6C;
+        const byte SC_BYTES_REMAINING = 0x61;
         const byte SC_EMPTY = 0x6B;
         /// <summary>
         /// ReadingControl shows progress as sections out of 17.
@@ -25,7 +25,7 @@ namespace CardReader.Reading
 
         static APDUCommand apduInitCard = new APDUCommand(0x00, 0xA4, 0x04, 0x0C, null, 0x06);
         static APDUCommand apduSelectPath = new APDUCommand(0x00, 0xA4, 0x02, 0x0C, null, 0x02);
-        static APDUCommand apduMagic1 = new APDUCommand(0x80, 0x2A, 0x90, 0x00, null, 0x00);
+        static APDUCommand apduHashFile = new APDUCommand(0x80, 0x2A, 0x90, 0x00, null, 0x00);
         static APDUCommand apduVerifyCHV = new APDUCommand(0x00, 0x20, 0x00, 0x00, null, 0x08);
         static APDUCommand apduSignature = new APDUCommand(0x00, 0x2A, 0x9E, 0x9A, null, 0x80);
 
@@ -94,7 +94,7 @@ namespace CardReader.Reading
                 if (!InitCard(pathList[2]))
                     return CardTypes.Unknown;
                 SelectPath(driverFile);
-                card.Transmit(apduMagic1);
+                card.Transmit(apduHashFile);
                 var response = card.Transmit(apduSignature);
                 return response.Status == SC_OK ? CardTypes.ECTR : CardTypes.SKZI;
             }
@@ -159,14 +159,14 @@ namespace CardReader.Reading
 
                     if (p[0] == 0x05)
                     {
-                        card.Transmit(apduMagic1);
+                        card.Transmit(apduHashFile);
                         var response = card.Transmit(signature);
                         if (response.Status != SC_OK)
                         {
                             if (string.IsNullOrEmpty(pin))
                                 throw new Exception("Для считывания карты нужен PIN-код");
                             VerifyPin(pin);
-                            card.Transmit(apduMagic1);
+                            card.Transmit(apduHashFile);
                             signature = new APDUCommand(0x00, 0x2A, 0x9E, 0x9A, null, 0x40);
                             response = card.Transmit(signature);
                         }
@@ -211,7 +211,7 @@ namespace CardReader.Reading
                     fileData.AddRange(response.Data);
                     recordLength = (byte)response.Data.Length;
                 }
-                else if (response.SW1 == SC_PENDING || response.SW1 == SC_PENDING_2)
+                else if (response.SW1 == SC_WRONG_LENGTH || response.SW1 == SC_BYTES_REMAINING)
                 {
                     apduParam.Le = response.SW2;
                     recordLength = response.SW2;
