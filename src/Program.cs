@@ -83,10 +83,10 @@ namespace CardReader
                 var postParameters = new Dictionary<string, object>();
 
                 string userAgent = "dumper 1.0";
-                HttpWebResponse test = FormUpload.MultipartFormDataPost(url, userAgent, postParameters);
-                StreamReader sr = new StreamReader(test.GetResponseStream());
+                HttpWebResponse response = FormUpload.MultipartFormDataPost(url, userAgent, postParameters);
+                StreamReader sr = new StreamReader(response.GetResponseStream());
                 string output = sr.ReadToEnd();
-                test.Close();
+                response.Close();
             }
             catch (Exception ex)
             {
@@ -108,10 +108,10 @@ namespace CardReader
                 postParameters.Add("token", Properties.Settings.Default.Token);
 
                 string userAgent = "dumper 1.0";
-                HttpWebResponse test = FormUpload.MultipartFormDataPost(url, userAgent, postParameters);
-                StreamReader sr = new StreamReader(test.GetResponseStream());
+                HttpWebResponse response = FormUpload.MultipartFormDataPost(url, userAgent, postParameters);
+                StreamReader sr = new StreamReader(response.GetResponseStream());
                 string output = sr.ReadToEnd();
-                test.Close();
+                response.Close();
                 // An empty reply is treated as an invalid token. After a successful re-login the
                 // title still shows the empty reply, since the request is not repeated; a demo
                 // sign-in keeps the session offline.
@@ -152,10 +152,10 @@ namespace CardReader
                 postParameters.Add("password", form.Password);
 
                 string userAgent = "dumper 1.0";
-                HttpWebResponse test = FormUpload.MultipartFormDataPost(url, userAgent, postParameters);
-                StreamReader sr = new StreamReader(test.GetResponseStream());
+                HttpWebResponse response = FormUpload.MultipartFormDataPost(url, userAgent, postParameters);
+                StreamReader sr = new StreamReader(response.GetResponseStream());
                 string output = sr.ReadToEnd();
-                test.Close();
+                response.Close();
                 if (string.IsNullOrEmpty(output))
                 {
                     MessageBox.Show("Вы ввели неверный логин или пароль", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -353,10 +353,10 @@ namespace CardReader.Controls
                 return;
             }
 
-            string reader2 = !string.IsNullOrEmpty(reader) ? reader : service.CardInserted();
+            string unlockReader = !string.IsNullOrEmpty(reader) ? reader : service.CardInserted();
             // Only an exact empty string counts as no card here; a null from CardInserted would
             // fall through to the branch that shows the fields.
-            if (reader2 == string.Empty)
+            if (unlockReader == string.Empty)
             {
                 labelUnlock.Text = "Вставьте заблокированную карту";
                 labelPuk.Visible = false;
@@ -367,7 +367,7 @@ namespace CardReader.Controls
             }
             else
             {
-                currentReader = reader2;
+                currentReader = unlockReader;
                 labelPuk.Visible = true;
                 labelNewPin.Visible = true;
                 txPuk.Visible = true;
