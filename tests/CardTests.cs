@@ -9,7 +9,7 @@ using static CardReader.Tests.Harness;
 namespace CardReader.Tests
 {
     /// <summary>
-    /// Jobs 5-11: the card panel of the main window with pcscd, vpcd and the virtual card.
+    /// The card panel of the main window with pcscd, vpcd and the virtual card.
     /// </summary>
     public class CardTests
     {
@@ -46,7 +46,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job5_NoReaderThenReaderAppears()
+        public void NoReaderThenReaderAppears()
         {
             StopPcscd();
             try
@@ -69,7 +69,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job6_CardInsertedAtStartOffersReadAndCancel()
+        public void CardInsertedAtStartOffersReadAndCancel()
         {
             using (new VirtualCard("ectr.json"))
             {
@@ -95,7 +95,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job7_EctrCardIsReadAndSaved()
+        public void EctrCardIsReadAndSaved()
         {
             Isolated(() =>
             {
@@ -118,7 +118,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job8_SkziCardAsksForPin()
+        public void SkziCardAsksForPin()
         {
             Isolated(() =>
             {
@@ -146,7 +146,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job8_9_LockedCardIsUnlockedWithPuk()
+        public void LockedCardIsUnlockedWithPuk()
         {
             Isolated(() =>
             {
@@ -192,7 +192,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job9_WrongPukEndsInFinalBlock()
+        public void WrongPukEndsInFinalBlock()
         {
             using (new VirtualCard("skzi.json"))
                 Isolated(() =>
@@ -210,7 +210,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job9_UnlockWithoutCardOrWhileReading()
+        public void UnlockWithoutCardOrWhileReading()
         {
             Isolated(() =>
             {
@@ -239,7 +239,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job10_UnsupportedAndUnusableCards()
+        public void UnsupportedAndUnusableCards()
         {
             Isolated(() =>
             {
@@ -260,7 +260,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job11_CardRemovedGoesToMainTab()
+        public void CardRemovedGoesToMainTab()
         {
             Isolated(() =>
             {

@@ -8,7 +8,7 @@ using static CardReader.Tests.Harness;
 namespace CardReader.Tests
 {
     /// <summary>
-    /// Jobs 1-4 and 15: Program.Main's start, service check, online check and sign-in.
+    /// Program.Main's start, service check, online check and sign-in.
     /// </summary>
     public class ProgramTests
     {
@@ -18,7 +18,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job1_StartShowsMainWindowWithCardPanel()
+        public void StartShowsMainWindowWithCardPanel()
         {
             using (new TestServer())
                 Isolated(() =>
@@ -33,7 +33,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job1_StoppedServiceShowsMessageAndProgramGoesOn()
+        public void StoppedServiceShowsMessageAndProgramGoesOn()
         {
             StopPcscd();
             try
@@ -55,7 +55,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job2_ServerDownGivesOfflineTitleAndLabels()
+        public void ServerDownGivesOfflineTitleAndLabels()
         {
             // Also with a manual proxy saved without an address, with which no request can be made.
             foreach (var args in new[] { new string[0], new[] { "no proxy address" } })
@@ -74,7 +74,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job3_SignInSavesTokenAndNextStartAsksNothing()
+        public void SignInSavesTokenAndNextStartAsksNothing()
         {
             string home = TempDir();
             using (new TestServer())
@@ -102,7 +102,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job3_WrongPasswordOrCancelEndsProgram()
+        public void WrongPasswordOrCancelEndsProgram()
         {
             using (new TestServer())
                 Isolated(() =>
@@ -122,7 +122,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job3_DemoRunsOffline()
+        public void DemoRunsOffline()
         {
             using (new TestServer())
                 Isolated(() =>
@@ -140,7 +140,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job4_UnknownTokenAsksToSignInAgain()
+        public void UnknownTokenAsksToSignInAgain()
         {
             string home = TempDir();
             using (new TestServer())
@@ -159,7 +159,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job15_GemCardMissingBesideExeIsLoadedFromResource()
+        public void GemCardMissingBesideExeIsLoadedFromResource()
         {
             string dir = TempDir();
             foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))

@@ -11,7 +11,7 @@ using ProxyTypeEnum = CardReader.Properties.Settings.ProxyTypeEnum;
 namespace CardReader.Tests
 {
     /// <summary>
-    /// Jobs 13 and 14: the connection settings dialog and the proxy every server request uses.
+    /// The connection settings dialog and the proxy every server request uses.
     /// </summary>
     public class ProxyTests
     {
@@ -85,7 +85,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job13_SaveKeepsManualProxyAndCancelRestores()
+        public void SaveKeepsManualProxyAndCancelRestores()
         {
             string home = TempDir();
             Isolated(() =>
@@ -125,7 +125,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job13_EveryModeChoosesItsProxy()
+        public void EveryModeChoosesItsProxy()
         {
             Isolated(() =>
             {
@@ -148,7 +148,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job13_RequestsGoThroughManualProxy()
+        public void RequestsGoThroughManualProxy()
         {
             using (new TestServer())
                 Isolated(() =>
@@ -163,7 +163,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job14_SettingsTestOutcomes()
+        public void SettingsTestOutcomes()
         {
             using (new TestServer())
                 Isolated(() =>

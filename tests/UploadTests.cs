@@ -8,7 +8,7 @@ using static CardReader.Tests.Harness;
 namespace CardReader.Tests
 {
     /// <summary>
-    /// Job 12 and job 7's upload: files go to the work folder and, online, to the server.
+    /// DDD files and read dumps: files go to the work folder and, online, to the server.
     /// </summary>
     public class UploadTests
     {
@@ -55,7 +55,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job12_DddFilesAreCopiedAndSentWhenOnline()
+        public void DddFilesAreCopiedAndSentWhenOnline()
         {
             var files = MakeDddFiles();
             using (var server = new TestServer())
@@ -66,7 +66,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job12_OfflineFilesStayInWorkFolder()
+        public void OfflineFilesStayInWorkFolder()
         {
             using (var server = new TestServer())
             {
@@ -95,7 +95,7 @@ namespace CardReader.Tests
         }
 
         [Fact]
-        public void Job7_ReadDumpIsSentWhenOnline()
+        public void ReadDumpIsSentWhenOnline()
         {
             using (var server = new TestServer())
             {
